@@ -29,7 +29,7 @@ public class NpcStatic : MonoBehaviour
 			myWheels[0].wCollider.steerAngle =
 					myWheels[1].wCollider.steerAngle = Random.Range (-23, 23);
 		
-		if (gSys.Settings.Quality == SettingsSystem.QualityStates.Low)
+		if (gSys.Settings.Quality == QualityStage.Low)
 		{
 			StartCoroutine (convertToLow ());
 		}

@@ -454,7 +454,7 @@ public static class gSys
 		{
 			get
 			{
-				return ( SizeMode == ScreenSizes.HD ? 2.15f : SizeMode == ScreenSizes.MD ? 1.6f : 1f );
+				return ( SizeModeLegacy == ScreenSizes.HD ? 2.15f : SizeModeLegacy == ScreenSizes.MD ? 1.6f : 1f );
 			}
 		}
 

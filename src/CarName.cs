@@ -1,0 +1,5 @@
+public enum CarName
+{
+	Car = 0,
+	Moto = 1
+}

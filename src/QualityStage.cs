@@ -1,0 +1,6 @@
+public enum QualityStage
+{
+	Low,
+	Medium,
+	High
+}

@@ -1,0 +1,7 @@
+public enum ScreenSizes
+{
+	LD,
+	MD,
+	HD,
+	UD
+}

@@ -1,0 +1,7 @@
+public static class gReg
+{
+	public static bool IsMoto(CarName car)
+	{
+		return car == CarName.Moto;
+	}
+}
