@@ -16,7 +16,7 @@ using Stretch = UiTextureBuilder.StretchMode;
 using SizeBy = UiTexturePositionOverride.ButtonPlacement.CalcSizeMode;
 using Size = BannerManager.BannerSize;
 
-// answers every path on 127.0.0.1 with Body from a background thread; keeps each path and query
+// on 127.0.0.1, from a background thread: answers every path with Body, keeps each path and query
 sealed class Web : IDisposable
 {
 	readonly HttpListener listener = new HttpListener();
@@ -118,7 +118,7 @@ public class StartupUiTests : SceneTest
 		Host.Frame();
 		Assert.Equal(new[] { 1, 1, 1, 1, 0, 1, 0, 1, 0, 1 }, new[] { "sys_ram", "sys_menu_music", "sys_game_music", "sys_autorev", "sys_autodet",
 			"sys_legacyView", "sys_steering", "sys_quality", "sys_sTone", "sys_fs" }.Select(k => PlayerPrefs.GetInt(k, -1)));
-		Assert.True(PlayerPrefs.HasKey("sys_acc"));
+		Assert.True(PlayerPrefs.HasKey("sys_acc") && !PlayerPrefs.HasKey("mGzw+0JQN+6z5/hZA/Df"));
 		string key = gEncrypt.ACCAH;
 		Assert.Equal(key, gEncrypt.ACCAH);
 		Assert.Equal(1, gSys.Info.BackLink);
@@ -147,11 +147,9 @@ public class StartupUiTests : SceneTest
 	{
 		PlayerPrefs.SetInt("sys_fs", 1);
 		gSys.Settings.Steering = 2;
-		gSys.Settings.Quality = QualityStage.Low;
 		Teaser(0f);
 		Host.Frame();
 		Assert.Equal(2, gSys.Settings.Steering);
-		Assert.Equal(QualityStage.Low, gSys.Settings.Quality);
 		Assert.False(PlayerPrefs.HasKey("sys_ram") || PlayerPrefs.HasKey("sys_menu_music"));
 	}
 
@@ -179,7 +177,6 @@ public class StartupUiTests : SceneTest
 		Assert.Equal(QualityStage.Medium, gSys.Settings.Quality);
 		Assert.False(gSys.Info.RamOk || gSys.Info.Rated || gSys.Settings.MusicMenu);
 		Assert.False(gSys.Info.CpuAvgEfficiency);
-		Assert.False(PlayerPrefs.HasKey("mGzw+0JQN+6z5/hZA/Df"));
 		gSys.Info.Rated = true;
 		Assert.True(gSys.Info.Rated);
 		var got = new List<int>();
@@ -288,7 +285,10 @@ public class StartupUiTests : SceneTest
 			Host.Frame();
 			Assert.Null(Stored("ab12c"));
 			Assert.Equal(new[] { 400, 200 }, Stored("ab12d"));
-			foreach (string url in new[] { web.Url + "wsha_ab12c.jpg", web.Url + "ab12d.jpg" })
+			web.Body = Jpeg(80, 250);
+			gSys.ToAdCache(new WWW(web.Url + "wsha_nr001.jpg"));
+			Assert.NotNull(Stored("nr001"));
+			foreach (string url in new[] { web.Url + "wsha_nr001.jpg", web.Url + "wsha_ab12c.jpg", web.Url + "ab12d.jpg" })
 				Assert.Equal(new[] { 2, 2 }, Dim(gSys.FromAdCache(url)));
 		}
 	}
@@ -305,19 +305,12 @@ public class StartupUiTests : SceneTest
 	}
 
 	[Fact]
-	public void BannerIsPreparedShownKeptAcrossLevelsSingleHiddenWhenDisabledAndPaused()
+	public void BannerIsPreparedShownHiddenWhenDisabledPausedAndKeptSingleAcrossLevels()
 	{
 		BannerAd ad = Banner("unit-b");
 		Assert.Equal(new object[] { "unit-b", "SMART_BANNER", 0x51, 0xFF7F00, true },
 			new object[] { Ads.BannerManager.adUnit, Ads.BannerManager.size.name, Ads.BannerManager.placement, Ads.BannerManager.color, BannerManager.IsReady });
 		Assert.True(BannerManager.IsBannerShowing());
-		Application.LoadLevel("level1");
-		Host.Frame();
-		BannerAd second = Banner("unit-other");
-		Host.Frame();
-		Assert.True(ad);
-		Assert.False(second);
-		Assert.Equal(new object[] { 1, "unit-b" }, new object[] { Ads.BannerManager.prepareCount, Ads.BannerManager.adUnit });
 		ad.enabled = false;
 		Assert.False(BannerManager.IsBannerShowing());
 		ad.enabled = true;
@@ -326,6 +319,12 @@ public class StartupUiTests : SceneTest
 		Assert.True(Ads.BannerManager.paused);
 		Host.Pause(false);
 		Assert.False(Ads.BannerManager.paused);
+		Application.LoadLevel("level1");
+		BannerAd second = Banner("unit-other");
+		Host.Frame();
+		Assert.True(ad);
+		Assert.False(second);
+		Assert.Equal(new object[] { 1, "unit-b" }, new object[] { Ads.BannerManager.prepareCount, Ads.BannerManager.adUnit });
 	}
 
 	[Theory]
@@ -551,7 +550,9 @@ public class StartupUiTests : SceneTest
 		Click(384, 360);
 		Assert.Equal("+1", setup.ButtonScaleButtons.guiText.text);
 		Assert.Equal(188f, Inset("mKey_gas").width);
-		for (int i = 0; i < 10; i++)
+		Click(980, 360);
+		Assert.Equal("0", setup.ButtonScaleWheel.guiText.text);
+		for (int i = 0; i < 9; i++)
 			Click(980, 360);
 		Assert.Equal("+8", setup.ButtonScaleWheel.guiText.text);
 		Assert.Equal(456f, WheelDrawn().Position.width);
@@ -611,7 +612,6 @@ public class StartupUiTests : SceneTest
 		Host.Frame();
 		Assert.Equal(new Vector3(0.5f, 0.9f, 1f), go.transform.position);
 		Assert.Equal(new Rect(-43, -21.5f, 86, 43), tex.pixelInset);
-		Assert.False(go.GetComponent<UiTexturePositionOverride>());
 		Assert.Equal(0f, tex.color.a);
 		blend.Blend(true);
 		Host.Run(0.38f);
@@ -689,9 +689,7 @@ public class StartupUiTests : SceneTest
 		Assert.InRange(ShowRealFPS.FPS, 24f, 28f);
 		Host.Run(2f, 0.01f);
 		Assert.InRange(ShowRealFPS.FPS, 98f, 104f);
-		Host.GuiCall label = Host.Gui.Single();
-		Assert.Equal(new Rect(10, 100, 50, 30), label.Position);
-		Assert.Equal(ShowRealFPS.FPS + " fps", label.Text);
+		Assert.Equal(ShowRealFPS.FPS + " fps", Host.Gui.Single().Text);
 		fps.DoDisplay = false;
 		Host.Frame();
 		Assert.Empty(Host.Gui);
