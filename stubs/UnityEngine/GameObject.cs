@@ -38,7 +38,7 @@ namespace UnityEngine
 
 		public bool activeInHierarchy
 		{
-			get { return active && !isPrefab && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
+			get { return active && !isPrefab && (transform == null || transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}
 
 		public void SetActive(bool value)
