@@ -14,7 +14,6 @@ namespace UnityEngine
 		public static float unscaledTime { get { return (float)Host.now; } }
 		public static float realtimeSinceStartup { get { return (float)Host.now; } }
 		public static float deltaTime { get; internal set; }
-		public static int frameCount { get { return Host.frame; } }
 	}
 
 	public static class Input
@@ -23,7 +22,6 @@ namespace UnityEngine
 		public static bool GetKeyDown(KeyCode key) { return Host.keys.Contains(key) && !Host.lastKeys.Contains(key); }
 		public static bool GetKeyUp(KeyCode key) { return !Host.keys.Contains(key) && Host.lastKeys.Contains(key); }
 		public static bool GetMouseButton(int button) { return Host.mouse[button]; }
-		public static bool GetMouseButtonDown(int button) { return Host.mouse[button] && !Host.lastMouse[button]; }
 		public static bool GetMouseButtonUp(int button) { return !Host.mouse[button] && Host.lastMouse[button]; }
 		public static Vector3 mousePosition { get { return Host.MousePosition; } }
 		public static Vector3 acceleration { get { return Host.Acceleration; } }
@@ -67,7 +65,6 @@ namespace UnityEngine
 	{
 		public static readonly string persistentDataPath = Path.Combine(Path.GetTempPath(), "game-data-" + Environment.ProcessId);
 		public static SystemLanguage systemLanguage { get { return Host.Language; } }
-		public static string loadedLevelName { get { return Host.LoadedLevel; } }
 
 		public static void LoadLevel(string name) { Host.LoadLevel(name); }
 		public static void LoadLevel(int index) { Host.LoadLevel(index.ToString()); }

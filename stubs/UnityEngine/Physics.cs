@@ -10,9 +10,7 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity;
-		public Vector3 angularVelocity;
 		public Vector3 centerOfMass;
-		public float mass = 1f;
 		// every force given, as (force, position), for whoever plays the physics
 		public readonly List<KeyValuePair<Vector3, Vector3>> Forces = new List<KeyValuePair<Vector3, Vector3>>();
 
@@ -60,11 +58,6 @@ namespace UnityEngine
 		public float radius = 0.5f;
 		public float suspensionDistance = 0.1f;
 		public Vector3 center = Vector3.zero;
-
-		public bool isGrounded
-		{
-			get { WheelHit hit; return GetGroundHit(out hit); }
-		}
 
 		public bool GetGroundHit(out WheelHit hit)
 		{

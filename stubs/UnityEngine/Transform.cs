@@ -38,8 +38,6 @@ namespace UnityEngine
 		}
 
 		public Transform root { get { return parentTransform != null ? parentTransform.root : this; } }
-		public int childCount { get { return children.Count; } }
-		public Transform GetChild(int index) { return children[index]; }
 
 		public Vector3 localPosition { get { return localPos; } set { localPos = value; } }
 		public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
