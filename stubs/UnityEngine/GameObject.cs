@@ -34,8 +34,6 @@ namespace UnityEngine
 			transform = (Transform)AddComponent(typeof(Transform));
 		}
 
-		public bool activeSelf { get { return active; } }
-
 		public bool activeInHierarchy
 		{
 			get { return active && !isPrefab && (transform == null || transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
