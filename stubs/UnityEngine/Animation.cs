@@ -19,7 +19,6 @@ namespace UnityEngine
 		readonly Dictionary<AvatarIKGoal, Vector3> ikPosition = new Dictionary<AvatarIKGoal, Vector3>();
 		readonly Dictionary<AvatarIKGoal, Quaternion> ikRotation = new Dictionary<AvatarIKGoal, Quaternion>();
 		readonly Dictionary<AvatarIKGoal, float> ikPositionWeight = new Dictionary<AvatarIKGoal, float>();
-		readonly Dictionary<AvatarIKGoal, float> ikRotationWeight = new Dictionary<AvatarIKGoal, float>();
 		readonly Dictionary<int, AnimatorStateInfo> layers = new Dictionary<int, AnimatorStateInfo>();
 
 		public Vector3 bodyPosition { get; set; }
@@ -30,11 +29,10 @@ namespace UnityEngine
 		public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { ikPosition[goal] = goalPosition; }
 		public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { ikRotation[goal] = goalRotation; }
 		public void SetIKPositionWeight(AvatarIKGoal goal, float value) { ikPositionWeight[goal] = value; }
-		public void SetIKRotationWeight(AvatarIKGoal goal, float value) { ikRotationWeight[goal] = value; }
+		public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
 		public Vector3 GetIKPosition(AvatarIKGoal goal) { Vector3 v; return ikPosition.TryGetValue(goal, out v) ? v : Vector3.zero; }
 		public Quaternion GetIKRotation(AvatarIKGoal goal) { Quaternion q; return ikRotation.TryGetValue(goal, out q) ? q : Quaternion.identity; }
 		public float GetIKPositionWeight(AvatarIKGoal goal) { float w; return ikPositionWeight.TryGetValue(goal, out w) ? w : 0f; }
-		public float GetIKRotationWeight(AvatarIKGoal goal) { float w; return ikRotationWeight.TryGetValue(goal, out w) ? w : 0f; }
 
 		public void SetLookAtWeight(float weight, float bodyWeight, float headWeight) { lookAtWeight = weight; }
 		public void SetLookAtPosition(Vector3 lookAtPosition) { this.lookAtPosition = lookAtPosition; }
