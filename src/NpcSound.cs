@@ -159,8 +159,8 @@ public class NpcSound : MonoBehaviour
 	
 	private IEnumerator playShutdown ()
 	{
-		Shutdown.source.volume = Startup.volume;
-		Shutdown.source.pitch = Startup.pitch;
+		Shutdown.source.volume = Shutdown.volume;
+		Shutdown.source.pitch = Shutdown.pitch;
 		
 		Shutdown.source.mute = false;
 		Shutdown.source.Play ();

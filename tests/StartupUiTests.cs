@@ -404,7 +404,7 @@ public class StartupUiTests : SceneTest
 		Host.Run(59.9f);
 		Assert.False(BannerManager.IsReady || InterstitialManager.IsReady);
 		Host.Run(0.2f);
-		Assert.True(BannerManager.IsReady && InterstitialManager.IsReady);
+		Assert.True(BannerManager.IsReady && InterstitialManager.IsReady && BannerManager.IsBannerShowing());
 	}
 
 	static ImmersiveMode Immersive()

@@ -507,10 +507,13 @@ public class TrafficTests : SceneTest
 		Assert.False(fx.BlinkerLeft.enabled || fx.BlinkerRight.enabled);
 		s.soundHorn(.5f);
 		Assert.True(s.Horn.source.isPlaying);
+		s.Startup.volume = .9f; s.Startup.pitch = 1.1f;
+		s.Shutdown.volume = .3f; s.Shutdown.pitch = .7f;
 		s.shutdownEngine();
 		Host.Frame();
 		Assert.Equal(NpcSound.EngineState.Stop, s.engineState);
 		Assert.True(s.Shutdown.source.isPlaying);
+		Assert.Equal(new[] { .3f, .7f }, new[] { s.Shutdown.source.volume, s.Shutdown.source.pitch });
 		Assert.False(fx.BrakeLights.enabled || fx.ReverseLights.enabled || fx.HeadLights.enabled);
 		Host.Run(.5f);
 		Assert.False(s.Horn.source.isPlaying);

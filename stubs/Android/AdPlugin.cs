@@ -50,6 +50,8 @@ namespace com.belrevik.googleplayservices
 
 		public static void loadAd()
 		{
+			if (listener == null)
+				return;
 			loaded = !string.IsNullOrEmpty(adUnit);
 			if (loaded)
 				listener.Invoke("onAdLoaded", new object[0]);
@@ -57,9 +59,9 @@ namespace com.belrevik.googleplayservices
 				listener.Invoke("onAdFailedToLoad", new object[] { 1 });
 		}
 
-		public static void showBanner() { showing = loaded; }
+		public static void showBanner() { showing = true; }
 		public static void hideBanner() { showing = false; }
-		public static bool isBannerShowing() { return showing; }
+		public static bool isBannerShowing() { return showing && loaded; }
 		public static void pauseAds() { paused = true; }
 		public static void resumeAds() { paused = false; }
 		public static void free() { loaded = showing = false; listener = null; }
