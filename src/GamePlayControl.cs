@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 
 public class GamePlayControl : MonoBehaviour
 {
@@ -17,19 +16,11 @@ public class GamePlayControl : MonoBehaviour
 		}
 	}
 
-	private class HudElement
-	{
-		public Transform element;
-		public Vector3 inside, outside;
-	}
-
 	[HideInInspector] public bool missionDone = false;
 	[HideInInspector] public bool TrailerLost = false;
 	[HideInInspector] public Transform pTrans;
 	[HideInInspector] public VehicleCOM pInfo;
 	public InfoDisplay InfoUi = new InfoDisplay();
-
-	private List<HudElement> hudElements = new List<HudElement>();
 
 	void Start ()
 	{
@@ -52,10 +43,9 @@ public class GamePlayControl : MonoBehaviour
 		}
 	}
 
-	// keep a HUD element, placed inside while shown, outside while hidden
+	// place a HUD element inside while shown, outside while hidden
 	public void HudElementAdd(Transform element, Vector3 inside, Vector3 outside, bool show)
 	{
-		hudElements.Add(new HudElement() { element = element, inside = inside, outside = outside });
 		element.position = show ? inside : outside;
 	}
 }
