@@ -21,9 +21,10 @@ public class BannerAd : MonoBehaviour, BannerManager.IBannerAdListener {
 
 	// Runs only once at the beginning
 	void Awake() {
-		if(FindObjectsOfType<BannerAd>().Any(o => o != this)) // if another BannerAd is already attached to a gameobject in this scene
+		if(FindObjectsOfType<BannerAd>().Any(o => o != this)) { // if another BannerAd is already attached to a gameobject in this scene
+			enabled = false; // so its enable hooks leave the shared banner alone
 			GameObject.Destroy(gameObject); // destroy self
-		else { // if this is the only banner
+		} else { // if this is the only banner
 			if(DoNotDestroy)
 				GameObject.DontDestroyOnLoad(gameObject);
 			ReInit();

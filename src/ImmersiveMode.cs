@@ -8,9 +8,10 @@ public class ImmersiveMode : MonoBehaviour
 
 	void Awake()
 	{
-		if(FindObjectsOfType<ImmersiveMode>().Any(o => o != this)) 
+		if(FindObjectsOfType<ImmersiveMode>().Any(o => o != this)) {
+			enabled = false;
 			GameObject.Destroy(gameObject);
-		else {
+		} else {
 			AppManager.Prepare();
 			if(DoNotDestroy)
 				GameObject.DontDestroyOnLoad(gameObject);

@@ -322,7 +322,7 @@ public class StartupUiTests : SceneTest
 		Application.LoadLevel("level1");
 		BannerAd second = Banner("unit-other");
 		Host.Frame();
-		Assert.True(ad);
+		Assert.True(ad && BannerManager.IsBannerShowing());
 		Assert.False(second);
 		Assert.Equal(new object[] { 1, "unit-b" }, new object[] { Ads.BannerManager.prepareCount, Ads.BannerManager.adUnit });
 	}
@@ -432,7 +432,7 @@ public class StartupUiTests : SceneTest
 		Application.LoadLevel("level1");
 		ImmersiveMode second = Immersive();
 		Host.Frame();
-		Assert.True(mode);
+		Assert.True(mode && Ads.AppManager.immersive);
 		Assert.False(second);
 	}
 
