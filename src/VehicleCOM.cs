@@ -158,7 +158,7 @@ public class VehicleCOM : MonoBehaviour {
 			if (vSound && vSound.StartEngine.enabled) { 
 				vSound.StartEngine.source.Play();
 				StartCoroutine(releaseBrakes(vSound.StartEngine.source.clip.length * vSound.StartBlendFactor, vSound.StartEngine.source.clip.length));
-			}
+			} else { StartCoroutine(releaseBrakes(0f, 0f)); }
 			if (vLights) {
 				if (vLights.HeadlightMode == VehicleLights.HeadlightModes.FixedByAngle || vLights.HeadlightMode == VehicleLights.HeadlightModes.SwitchableDefaultOn) { switchHeadlight = true; }
 			}

@@ -31,6 +31,7 @@ public class VehicleInput :MonoBehaviour
 	private float targetThrottle;
 	private float targetBrake;
 	private float targetSteer;
+	private float addedBrake;																		// forced and shift brake in Brake
 
 	private bool  desktop						= false;
 	private bool  blinkLeft						= false;
@@ -102,6 +103,7 @@ public class VehicleInput :MonoBehaviour
 			Throttle-= Time.deltaTime/ThrottleReleaseTime;
 		}		
 
+		Brake-= addedBrake;																				// only the pedal ramps
 		if (targetBrake > 0)
 		{
 			if (targetBrake < Brake)
@@ -140,7 +142,9 @@ public class VehicleInput :MonoBehaviour
 
 		// Value Clamping
 		Throttle		= Mathf.Clamp(Throttle, 0f, com.allowedThrottle);
-		Brake			= Mathf.Clamp01 (Brake + com.forceBrake + com.shiftBrake);
+		float pedal		= Mathf.Clamp01 (Brake);
+		Brake			= Mathf.Clamp01 (pedal + com.forceBrake + com.shiftBrake);
+		addedBrake		= Brake - pedal;
 		Steer			= Mathf.Clamp(Steer, -1f, 1f);
 
 		// VIO

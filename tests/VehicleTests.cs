@@ -452,6 +452,32 @@ public class VehicleTests : SceneTest, System.IDisposable
 	}
 
 	[Fact]
+	public void ForcedBrakeAddsToThePedalAndEndsWithTheForce()
+	{
+		Host.DeviceType = UnityEngine.DeviceType.Desktop;
+		Car();
+		Frame();
+		com.forceBrake = 0.3f;
+		Run(0.2f);
+		Assert.Equal(8000, In(Brake)); // with the park brake's 5000
+		com.forceBrake = 0f;
+		Frame();
+		Assert.Equal(5000, In(Brake));
+	}
+
+	[Fact]
+	public void EngineWithoutStartSoundRunsAndStopsAgain()
+	{
+		Car(go => go.GetComponent<VehicleSound>().StartEngine.enabled = false);
+		com.StartEngine();
+		Phys(3, 1);
+		Run(0.1f);
+		Assert.True(com.Data.IsRunning && In(Brake) == 0);
+		com.StartEngine();
+		Assert.Equal(-1, In(9));
+	}
+
+	[Fact]
 	public void StallIgnoredInIgnitionTime_ForceStall_MissionDone()
 	{
 		Car();
