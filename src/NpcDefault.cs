@@ -239,7 +239,7 @@ public class NpcDefault : MonoBehaviour {
 		}
 		
 		//Calculate allowed speed due to steer-angle
-		speedBySteerAngle = allowedSpeed * Mathf.Clamp(1f-(deviation/66), 0.25f,1f);
+		speedBySteerAngle = allowedSpeed * Mathf.Clamp(1f-(Mathf.Abs(deviation)/66), 0.25f,1f);
 		
 		//Selecting slowest value
 		targetSpeed = Mathf.Min(speedBySpacing,speedBySteerAngle);

@@ -61,6 +61,8 @@ public class NpcFx : MonoBehaviour
 		if (BlinkMode != lastBlinkMode)
 		{
 			blink = false;
+			StopAllCoroutines ();
+			BlinkerLeft.enabled = BlinkerRight.enabled = false;
 			
 			switch (BlinkMode)
 			{

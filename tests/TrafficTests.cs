@@ -202,6 +202,9 @@ public class TrafficTests : SceneTest
 		Drive(npc, 20);
 		Host.Run(.1f);
 		Assert.False(fx.BrakeLights.enabled);
+		fx.BlinkMode = NpcFx.BlinkModes.Left;		// straight from right to left
+		Host.Run(.1f);
+		Assert.True(fx.BlinkerLeft.enabled && !fx.BlinkerRight.enabled);
 	}
 
 	[Fact]
@@ -362,6 +365,18 @@ public class TrafficTests : SceneTest
 		Drive(other, 7.2f);							// there in 5.6 s
 		Host.Frame();
 		Assert.Equal(20f, npc.allowedSpeed);			// the turn's speed
+	}
+
+	[Fact]
+	public void SharpLeftTurnSlowsToAQuarter()
+	{
+		var w = Wp(-20, 10);
+		w.KmhLimit = 30;
+		Tcc(w);
+		var npc = Npc(0, 0);
+		Drive(npc, 30);
+		Host.Frame();
+		Assert.Equal(1f, Eng(npc).Brake);				// 30 km/h over the 7.5 allowed at 68 degrees
 	}
 
 	[Fact]
