@@ -14,6 +14,7 @@ public class Environment : MonoBehaviour
 		if(!Dome) 
 		{
 			Destroy(this);
+			enabled = false;
 		}
 		
 		reference = transform;

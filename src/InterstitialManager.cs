@@ -82,6 +82,7 @@ public static class InterstitialManager
 
 	    public void onAdOpened()
 	    {
+	    	InterstitialManager.isReady = false;
 	        if(host != null) host.OnAdShowingInterstitial();
 	    }
 

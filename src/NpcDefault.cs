@@ -328,6 +328,7 @@ public class NpcDefault : MonoBehaviour {
 	void DetectorUpdate(){
 		//reading the scanning result and create direction informations to setup an npc
 		DetectedNpcs    = new List<KeyValuePair<NpcDefault,float>>();
+		tri.Clear();
 		
 		float closest   = 1000f;
 		foreach(NpcDefault others in tcc.allNpcs){
@@ -363,6 +364,7 @@ public class NpcDefault : MonoBehaviour {
 				}
 				//Set it to front
 				if(res.Key) setFrontMan(res.Key, res.Value);
+				else FrontMan = new FrontManData();
 			}
 			
 		} else {
@@ -808,7 +810,7 @@ public class NpcDefault : MonoBehaviour {
 	}
 	
 	void onShowDebug(){
-		if(fallbackTarget) {
+		if(fallbackTarget && shouldFallback && !WpActive) {
 			wpDebugShow.position = FallbackVector();
 			print("[" + name + "]: Is using a fallback target..");
 		}

@@ -52,8 +52,8 @@ public class NpcFx : MonoBehaviour
 		}
 		else
 		{
-			BrakeLights.enabled = false;
-			if (ReverseLights) ReverseLights.enabled = false;
+			BrakeLights.enabled = brake = false;
+			if (ReverseLights) ReverseLights.enabled = reverse = false;
 			if (HeadLights) HeadLights.enabled = false;
 		}
 		

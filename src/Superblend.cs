@@ -22,11 +22,12 @@ public class Superblend : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
 	{
-		myTex.color = Color.Lerp(Off, On, Mathf.Clamp01(target > bias ? bias + (Time.time - tOff) * 1.334f : bias - (Time.time - tOff) * 1.334f));
+		myTex.color = Color.Lerp(Off, On, Mathf.Clamp01(target > 0f ? bias + (Time.time - tOff) * 1.334f : bias - (Time.time - tOff) * 1.334f));
 	}
 	
 	public void Blend(bool state)
 	{
+		bias = guiTexture.color.a / On.a;	// fade from where it stands
 		tOff = Time.time;
 		target = state ? 1.0f : 0.0f;
 	}

@@ -331,7 +331,7 @@ public class VehicleInput :MonoBehaviour
 					mKeys.Wheel.tempAngle = newAngle;
 				}
 
-				if (touch.phase == TouchPhase.Ended && touch.fingerId == mKeys.Wheel.touchId)			// touch finished
+				if ((touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled) && touch.fingerId == mKeys.Wheel.touchId)			// touch finished
 				{
 					mKeys.Wheel.held = false;
 					mKeys.Wheel.touchId = -1;	

@@ -9,7 +9,7 @@ public static class gSys
 	public static Texture2D FromAdCache(string url)
 	{
 		string location = urlToFileTag(url);
-		Texture2D result = new Texture2D(2, 2);
+		Texture2D result = null;
 		
 		try
 		{
@@ -20,7 +20,9 @@ public static class gSys
 			Debug.Log("[AdCache]: Catched fromPhysicalCache() error:+\n<ex> " + ex + " </ex>");
 		}
 		
-		return result.width > 100 ? result : new Texture2D(2,2);
+		if (result && result.width > 100) return result;
+		if (result) Object.Destroy(result);
+		return new Texture2D(2,2);
 	}
 
 	public static void ToAdCache(WWW webFile)
@@ -129,7 +131,7 @@ public static class gSys
 			}
 
 			// Check wsha() File & Store it When Not Existend -------------
-			if (storeIt || duplicateIn.Length == 5)
+			if (storeIt)
 			{
 				byte[] bytes = srcFile.EncodeToJPG(100);
 				if (bytes.LongLength < 409600)
@@ -151,6 +153,7 @@ public static class gSys
 				Object.Destroy( srcFile );
 				srcFile = null;
 			}
+			else Object.Destroy( srcFile );
 		}
 	}
 
@@ -536,7 +539,7 @@ public static class gSys
 		public static bool Rated
 		{
 			get{
-				return PlayerPrefs.HasKey("sys_rtg");
+				return PlayerPrefs.GetInt("sys_rtg") == 1;
 			}
 			set{
 				PlayerPrefs.SetInt("sys_rtg", value ? 1 : 0);

@@ -70,6 +70,7 @@ public class sToneControl : MonoBehaviour
         {
             if (myMesh) { Destroy(myMesh.gameObject); }
             Destroy(this);
+            enabled = false;
             return;
         }
     }

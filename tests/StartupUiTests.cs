@@ -620,7 +620,7 @@ public class StartupUiTests : SceneTest
 		Assert.Equal(0.334f, tex.color.a, 4);
 		blend.Blend(false);
 		Host.Frame();
-		Assert.Equal(0f, tex.color.a);
+		Assert.Equal(0.334f * (1f - 0.02f * 1.334f), tex.color.a, 3);
 	}
 
 	[Theory]
