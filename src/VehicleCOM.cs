@@ -53,7 +53,7 @@ public class VehicleCOM : MonoBehaviour {
 		vLights = GetComponent<VehicleLights>();
 		vCamera = FindObjectOfType<VehicleCamera>();
 		// calculate
-		vIO.Set(0, 9, -1);
+		vIO.Set(Channel.Input, 9, -1);
 		isMoto = gReg.IsMoto(Type);
 		parkBrake = 0.5f;
 	}
@@ -73,7 +73,7 @@ public class VehicleCOM : MonoBehaviour {
 			updateData();
 		}
 		// Set new engine state if have to
-		if ((vIO.Get(1, 2) == 1) || forceStall) { OnEngineStall(); }
+		if ((vIO.Get(Channel.Vehicle, 2) == 1) || forceStall) { OnEngineStall(); }
 		// Wheel meshes LOD
 		if (WheelLod.isUsable) { lodWheels( ((Mathf.Abs(vCamera.yawAngle) > 12f) && (Mathf.Abs(vCamera.yawAngle) < 172f) && (vCamera.ViewMode != VehicleCamera.ViewModes.Top)) ? 1 : 0 ); }
 		StuckFailCheck();
@@ -82,19 +82,19 @@ public class VehicleCOM : MonoBehaviour {
 
 	// Generic informations about the car
 	private void updateVehicleData() {
-		Data.IsRunning = (vIO.Get(1, 3) == 1) && StarterAudioSync;
-		Data.IsShifting = vIO.Get(1, 13) == 1;
-		Data.Gear = vIO.Get(1, 11);
+		Data.IsRunning = (vIO.Get(Channel.Vehicle, 3) == 1) && StarterAudioSync;
+		Data.IsShifting = vIO.Get(Channel.Vehicle, 13) == 1;
+		Data.Gear = vIO.Get(Channel.Vehicle, 11);
 
 		vCamera.reverse = Data.Gear < 0;
-		Data.VeloInReverse = vIO.Get(1, 0) < 0;
-		Data.Velo = Mathf.Abs(vIO.Get(1, 0) / 1000f);
+		Data.VeloInReverse = vIO.Get(Channel.Vehicle, 0) < 0;
+		Data.Velo = Mathf.Abs(vIO.Get(Channel.Vehicle, 0) / 1000f);
 		Data.VeloKmh = vCamera.kmh = Data.Velo * 3.6f;
-		Data.Rpm = vIO.Get(1, 1) / 1000;
+		Data.Rpm = vIO.Get(Channel.Vehicle, 1) / 1000;
 		
 		Data.RpmPosition = Data.Rpm / Data.RpmMax;
 		Data.RpmPositionAbs = (Data.Rpm - Data.RpmIdle) / (Data.RpmMax - Data.RpmIdle);
-		Data.TorqueCurrent = vIO.Get(1, 6) / 1000f;
+		Data.TorqueCurrent = vIO.Get(Channel.Vehicle, 6) / 1000f;
 	}
 
 	// Acumulated shared wheels data
@@ -154,7 +154,7 @@ public class VehicleCOM : MonoBehaviour {
 	public void StartEngine() {
 		if (!Data.IsRunning) {
 			if (!isIgniting) { StartCoroutine(blockStall(4f)); }
-			vIO.Set(0, 9, 1);
+			vIO.Set(Channel.Input, 9, 1);
 			if (vSound && vSound.StartEngine.enabled) { 
 				vSound.StartEngine.source.Play();
 				StartCoroutine(releaseBrakes(vSound.StartEngine.source.clip.length * vSound.StartBlendFactor, vSound.StartEngine.source.clip.length));
@@ -171,7 +171,7 @@ public class VehicleCOM : MonoBehaviour {
 			}
 			if (vSound && vSound.StopEngine.enabled) { vSound.StopEngine.source.Play(); }
 			setExhaust(false);
-			vIO.Set(0, 9, -1);
+			vIO.Set(Channel.Input, 9, -1);
 			allowedThrottle = 0f;
 			parkBrake = 1f;
 			AutoShiftMode = VehicleInfo.AutoShiftModes.Park;
@@ -198,13 +198,13 @@ public class VehicleCOM : MonoBehaviour {
 
 	private void OnEngineStall() {
 		// don't allow disable the engine inside the ignition period
-		if (!isIgniting && vIO.Get(0, 9) > -1) {
+		if (!isIgniting && vIO.Get(Channel.Input, 9) > -1) {
 			if (vLights) {
 				if (vLights.HeadlightMode == VehicleLights.HeadlightModes.FixedByAngle || vLights.HeadlightMode == VehicleLights.HeadlightModes.SwitchableDefaultOn) { switchHeadlight = false; }
 			}
 			if (vSound && vSound.StopEngine.enabled) { vSound.StopEngine.source.Play(); }
 			setExhaust(false);
-			vIO.Set(0, 9, -1);
+			vIO.Set(Channel.Input, 9, -1);
 			gameObject.GetComponent<Rigidbody>().AddForceAtPosition( 
 				transform.up * 0.085f - transform.forward * 0.2f,
 				new Vector3(transform.position.x, transform.position.y + Data.CombinedAxlePosition.y, transform.position.z + Data.CombinedAxlePosition.x),
@@ -231,7 +231,7 @@ public class VehicleCOM : MonoBehaviour {
 		vpSource.gearbox.type = VehiclePhysics.Gearbox.Type.Manual;
 		vpSource.gearbox.autoShift = false;
 		vpSource.gearbox.allowParkInManual = false;
-		if (vIO != null) { vIO.Set(0, 5, 1); }
+		if (vIO != null) { vIO.Set(Channel.Input, 5, 1); }
 	}
 
 	public bool TowHitchOk {

@@ -148,20 +148,20 @@ public class VehicleInput :MonoBehaviour
 		Steer			= Mathf.Clamp(Steer, -1f, 1f);
 
 		// VIO
-      	com.vIO.Set(0,1, (int)(Throttle * 10000));
-      	com.vIO.Set(0,2, (int)((Brake + com.parkBrake) * 10000));
-      	com.vIO.Set(0,0, (int)(Steer * 10000));
-		com.vIO.Set(0, 3, handbrake ? 10000 : 0);
+      	com.vIO.Set(Channel.Input, InputData.Throttle, (int)(Throttle * 10000));
+      	com.vIO.Set(Channel.Input, InputData.Brake, (int)((Brake + com.parkBrake) * 10000));
+      	com.vIO.Set(Channel.Input, InputData.Steer, (int)(Steer * 10000));
+		com.vIO.Set(Channel.Input, InputData.Handbrake, handbrake ? 10000 : 0);
 
 		if (triggerGearUp && !com.Data.IsShifting)
 		{
-			com.vIO.Set(0, 7, 1);
+			com.vIO.Set(Channel.Input, 7, 1);
 			triggerGearUp = false;
 		}
 
 		if (triggerGearDown && !com.Data.IsShifting)
 		{
-			com.vIO.Set(0, 7, -1);
+			com.vIO.Set(Channel.Input, 7, -1);
 			triggerGearDown = false;
 		}
 	}
@@ -187,9 +187,9 @@ public class VehicleInput :MonoBehaviour
 
 		if (Input.GetKeyUp (KeyCode.Tab)) 
 		{
-			int lightmode = com.vIO.Get (0,6);
+			int lightmode = com.vIO.Get (Channel.Input, 6);
 			lightmode = lightmode < 5 ? lightmode : -1;
-			com.vIO.Set (0, 6, lightmode+1);
+			com.vIO.Set (Channel.Input, 6, lightmode+1);
 		}
 
 
@@ -687,11 +687,11 @@ public class VehicleInput :MonoBehaviour
 		{
 			if (com && com.vIO != null)
 			{						
-				string gears	= "Gear [Mode: "+ com.AutoShiftMode + " VI: " + com.vIO.Get(1, 11) + "] ";
-				string throttle = "Throttle ["+ Throttle.ToString("n2") + "/" + com.allowedThrottle.ToString("n2") + " VI: "+ (com.vIO.Get(0, 1) / 10000f).ToString("n2") +"] ";
+				string gears	= "Gear [Mode: "+ com.AutoShiftMode + " VI: " + com.vIO.Get(Channel.Vehicle, 11) + "] ";
+				string throttle = "Throttle ["+ Throttle.ToString("n2") + "/" + com.allowedThrottle.ToString("n2") + " VI: "+ (com.vIO.Get(Channel.Input, InputData.Throttle) / 10000f).ToString("n2") +"] ";
 				string brake	= "Brake ["+ Brake.ToString("n2") + " Force(" + com.forceBrake.ToString("n1") + "/" + com.parkBrake.ToString("n1") + ") VI: "
-					+ (com.vIO.Get(0, 2) / 10000f).ToString("n2") + "] ";
-				string steer	= "Steer ["+ Steer.ToString("n2") + " VI: " + (com.vIO.Get(0, 0) / 10000f).ToString("n2") + "]";
+					+ (com.vIO.Get(Channel.Input, InputData.Brake) / 10000f).ToString("n2") + "] ";
+				string steer	= "Steer ["+ Steer.ToString("n2") + " VI: " + (com.vIO.Get(Channel.Input, InputData.Steer) / 10000f).ToString("n2") + "]";
 				return gears + throttle + brake + steer;
 			}
 			else
