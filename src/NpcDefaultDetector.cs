@@ -75,7 +75,7 @@ public class NpcDefaultDetector : MonoBehaviour
 			msg.text = isBetween (a, b, c, bTreshold) ? "IsBetween" : "NotBetween";
 		}
 		
-		float pp = Mathf.Clamp01 ((float)DrawDistance / 100f);
+		float pp = Mathf.Clamp01 (DrawDistance / 100f);
 		float dVal = 40f * pp;
 		
 		Gizmos.color = Color.Lerp (Color.red, Color.green, pp);

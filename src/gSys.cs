@@ -440,7 +440,7 @@ public static class gSys
 		{
 			get
 			{
-				float dim = (float)(Screen.width + Screen.height);
+				float dim = Screen.width + Screen.height;
 				
 				if(dim > 1130 && dim < 1880)
 					return ScreenSizes.LD;
@@ -466,7 +466,7 @@ public static class gSys
 		{
 			get
 			{
-				float dim = (float)(Screen.width + Screen.height);
+				float dim = Screen.width + Screen.height;
 				
 				if(dim > 1130 && dim < 1880)
 					return ScreenSizes.LD;
