@@ -735,8 +735,7 @@ public class NpcDefault : MonoBehaviour {
 		//Activate hazard
 		//=============
 		if(!fallbackTarget){
-			List<Transform> missing = new List<Transform>();
-			missing = tcc.allWaypoints;
+			List<Transform> missing = tcc.allWaypoints;
 			myFx.BlinkMode = NpcFx.BlinkModes.Hazard;
 
 			fallbackTarget = (missing.Count > 0) ? fallbackFiltering(missing) : null;

@@ -181,8 +181,7 @@ public class SetupControlSizes : MonoBehaviour
 	
 	Rect sourceRelative(Rect source, float horizontalRelative)
 	{
-		Rect result = new Rect(source.x, source.y + horizontalRelative, source.width, source.height);
-		return result;
+		return new Rect(source.x, source.y + horizontalRelative, source.width, source.height);
 	}
 	
 	Rect rearrange(Vector2 screenPosition, Vector2 screenSize, float dimension)

@@ -570,8 +570,7 @@ public class VehicleInput :MonoBehaviour
 
 	private Rect sourceRelative(Rect source, float horizontalRelative)										// relative pores
 	{
-		Rect r			= new Rect(source.x, source.y + horizontalRelative, source.width, source.height);
-		return r;
+		return new Rect(source.x, source.y + horizontalRelative, source.width, source.height);
 	}
 
 	private void setDebugPoint (bool red, Rect rect)															// shows area for checking / debugging
