@@ -110,7 +110,7 @@ public class PopupInfo : MonoBehaviour
 	void setup()
 	{
 		bool german = gSys.Info.SysLang == "German";
-		float szMod = gSys.Info.SizeModeLegacy == ScreenSizes.HD ? 2.15f : (gSys.Info.SizeModeLegacy == ScreenSizes.MD ? 1.6f : 1.0f);
+		float szMod = gSys.Info.SizeMulLegacy;
 		Rect contentArea = Content.pixelInset;
 		node = transform;
 		PosOrig = node.position;
