@@ -824,26 +824,26 @@ public class NpcDefault : MonoBehaviour {
 				}
 			} else relevants += " <none>";
 			
-			string txt = "InFront: " + (FrontMan.Detected ? (FrontMan.IsPlayer ? "<PLAYER>" : "<" + FrontMan.Name + ">") + "@" + FrontMan.Distance.ToString("n2") + "m" : "<none>") + relevants;
-			string txt_1 = myKmh.ToString("n1") + "kmh / " + targetSpeed.ToString("n0") + "kmh" + " | [Road: " + allowedSpeed.ToString("n0") + "kmh][Spacing: "+
+			string scanTxt = "InFront: " + (FrontMan.Detected ? (FrontMan.IsPlayer ? "<PLAYER>" : "<" + FrontMan.Name + ">") + "@" + FrontMan.Distance.ToString("n2") + "m" : "<none>") + relevants;
+			string engineTxt = myKmh.ToString("n1") + "kmh / " + targetSpeed.ToString("n0") + "kmh" + " | [Road: " + allowedSpeed.ToString("n0") + "kmh][Spacing: "+
 						   speedBySpacing.ToString("n2") + "kmh (" + spacingDist.ToString("n1") + "m)] [Turn: " + speedBySteerAngle.ToString("n2") + "kmh] " + "(G: " + myEngine.Gas.ToString("n1") + " B: " + myEngine.Brake.ToString("n1") + " S: " + myEngine.Steer.ToString("n1") + ")";
 
-			string txt_3 = " Overturn("+overturnTime.ToString("n1")+"s) | UnknownStop("+unknownCaseTime.ToString("n1")+"s) | Stuck("+contactTime.ToString("n1")+"s)";
-			string txt_2 = "(Dist: " + (WpActive ? Vector3.Distance(my.position,WpActive.transform.position).ToString("n1") + ")" : "<NoWaypoint>");
-			string txt_4 = "'" + (WpActive ? WpActive.transform.parent ? WpActive.transform.parent.name + "/" + WpActive.name : WpActive.name : "<none>") + "'(" + ((getDirection()) ? "V" : "H") + ")";
+			string validityTxt = " Overturn("+overturnTime.ToString("n1")+"s) | UnknownStop("+unknownCaseTime.ToString("n1")+"s) | Stuck("+contactTime.ToString("n1")+"s)";
+			string wpDistTxt = "(Dist: " + (WpActive ? Vector3.Distance(my.position,WpActive.transform.position).ToString("n1") + ")" : "<NoWaypoint>");
+			string wpNameTxt = "'" + (WpActive ? WpActive.transform.parent ? WpActive.transform.parent.name + "/" + WpActive.name : WpActive.name : "<none>") + "'(" + ((getDirection()) ? "V" : "H") + ")";
 			
-			string txt_5 = "TrafficLight: " + (FrontMan.IsWaitForLight ? "<FrontManIsWaiting>" : (iWaitForLight ? "<ImWaiting>" : "<passing>"));
-			string txt_6 = "Turning: " + (FrontMan.IsTurning ? "<FrontIsTurning>" : (imTurning ? "<ImTurning>" : "<noTurn>"));
+			string lightTxt = "TrafficLight: " + (FrontMan.IsWaitForLight ? "<FrontManIsWaiting>" : (iWaitForLight ? "<ImWaiting>" : "<passing>"));
+			string turnTxt = "Turning: " + (FrontMan.IsTurning ? "<FrontIsTurning>" : (imTurning ? "<ImTurning>" : "<noTurn>"));
 			
 
 			
 			//Rotate about screen direction
 			debugText.transform.rotation = Quaternion.identity;
 			//Create Text
-			debugText.text = "[SCAN]:     " + txt +
-				"\n [ENGINE]:   " + txt_1 +
-				"\n[VALIDITY]: " + txt_3 +
-				"\n[NAVI]:     " + txt_5 + " | " + txt_6 + " | Waypoint: " + txt_4 + txt_2 + "(FilterMsg: " + debugWpInfo + ")" +
+			debugText.text = "[SCAN]:     " + scanTxt +
+				"\n [ENGINE]:   " + engineTxt +
+				"\n[VALIDITY]: " + validityTxt +
+				"\n[NAVI]:     " + lightTxt + " | " + turnTxt + " | Waypoint: " + wpNameTxt + wpDistTxt + "(FilterMsg: " + debugWpInfo + ")" +
 				"\n[WATCHING]: " + (monitoringTxtList.Length > 0 ? monitoringTxtList : "<MonitoringNotNecessary>");
 			monitoringTxtList = string.Empty;
 		} else DebugBuildTextField();

@@ -178,12 +178,12 @@ public class TrailerControl : MonoBehaviour
 		{
 			if(collInfo.contacts[0].otherCollider.tag == "NpcStatic") 
 			{
-				NpcStatic X = collInfo.contacts[0].otherCollider.transform.parent.GetComponent<NpcStatic>();
-				X.DoAlarmNow();
+				NpcStatic nsScript = collInfo.contacts[0].otherCollider.transform.parent.GetComponent<NpcStatic>();
+				nsScript.DoAlarmNow();
 			} if(collInfo.contacts[0].otherCollider.tag == "Obstacle") 
 			{
-				ObstacleControl X = collInfo.contacts[0].otherCollider.transform.parent.GetComponent<ObstacleControl>();
-				X.beHitted();
+				ObstacleControl osScript = collInfo.contacts[0].otherCollider.transform.parent.GetComponent<ObstacleControl>();
+				osScript.beHitted();
 			}
 			
 			float collFac = Mathf.Clamp01(collInfo.relativeVelocity.magnitude * 0.1f);

@@ -101,14 +101,14 @@ public class VehicleCOM : MonoBehaviour {
 	private void updateData() {
 		Data.SuspensionCombinedFront = (Data.Wheels[0].suspensionCompression + Data.Wheels[1].suspensionCompression) * 0.5f;
 		Data.SuspensionCombinedRear = (Data.Wheels[2].suspensionCompression + Data.Wheels[3].suspensionCompression) * 0.5f;
-		float ca = 0;
+		float slipSum = 0;
 		foreach (var wheel in Data.Wheels) {
 			if (wheel.grounded) {
-				ca += wheel.combinedTireSlip;
+				slipSum += wheel.combinedTireSlip;
 			}
 		}
-		if (vInput.Brake > 0.3f) { Data.SlipFactorCombined = Data.SlipBrakeRatio.Convert01(ca / vpSource.wheelState.Length); }
-		else { Data.SlipFactorCombined = Data.SlipRatio.Convert01(ca / vpSource.wheelState.Length); }
+		if (vInput.Brake > 0.3f) { Data.SlipFactorCombined = Data.SlipBrakeRatio.Convert01(slipSum / vpSource.wheelState.Length); }
+		else { Data.SlipFactorCombined = Data.SlipRatio.Convert01(slipSum / vpSource.wheelState.Length); }
 	}
 
 	// Read body collision data
